@@ -18,7 +18,7 @@ namespace sidekick.Tools.Clipboard
         /// <summary>
         /// Gets the display name of the tool.
         /// </summary>
-        public string ToolName => Resources.Strings.ToolClipboard;
+        public string ToolName => LocalizationManager.Instance["Clipboard"];
 
         /// <summary>
         /// Gets the icon for the tool (Unicode character or path).

@@ -17,7 +17,7 @@ namespace sidekick.Tools.Screenshot
         private ScreenshotView? _view;
         private ScreenshotViewModel? _viewModel;
 
-        public string ToolName => Loc.Strings.Title_Screenshot_Mod;
+        public string ToolName => LocalizationManager.Instance["ScreenshotHistory"];
         public string ToolIcon => "📷";
         public bool IsEnabled { get; set; } = true;
 

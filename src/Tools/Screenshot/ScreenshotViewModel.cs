@@ -478,7 +478,7 @@ public class ScreenshotViewModel : ViewModelBase
                 {
                     int srcOffset = row * stride;
                     int destOffset = (row + padding) * paddedStride + padding;
-                    Buffer.BlockCopy(pixels, srcOffset, paddedPixels, destOffset, width);
+                    System.Buffer.BlockCopy(pixels, srcOffset, paddedPixels, destOffset, width);
                 }
 
                 var paddedBitmap = BitmapSource.Create(
