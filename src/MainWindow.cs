@@ -180,8 +180,8 @@ namespace sidekick
                     bool isEn = Core.LocalizationManager.Instance.CurrentLanguage == "en";
                     var dialogService = new sidekick.UI.Common.WpfDialogService();
                     bool result = dialogService.ShowConfirmDialog(
-                        isEn ? "Right-Click Shortcut" : "开启快捷创建",
-                        isEn ? "Would you like to create SideKick strings shortcut on your desktop so you are able to right click and start the program from desktop?" : "那么要在桌面上创建SideKick的快捷方式吗，这样你就可以右键程序然后右击从桌面启动这个程序了。");
+                        isEn ? "Would you like to create SideKick strings shortcut on your desktop so you are able to right click and start the program from desktop?" : "那么要在桌面上创建SideKick的快捷方式吗，这样你就可以右键程序然后右击从桌面启动这个程序了。",
+                        isEn ? "Right-Click Shortcut" : "开启快捷创建");
                     if (result)
                     {
                         CreateRightClickShortcut();

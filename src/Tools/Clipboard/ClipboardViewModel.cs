@@ -483,8 +483,8 @@ namespace sidekick.Tools.Clipboard
             {
                 string defaultName = LocalizationManager.Instance.GetString(LocalizationKeys.ToolsClipboardFileDefaultName);
                 string? path = _fileDialogService.ShowSaveFileDialog(
-                    LocalizationManager.Instance.GetString(LocalizationKeys.ToolsClipboardSaveProfileTitle),
                     LocalizationManager.Instance.GetString(LocalizationKeys.ToolsClipboardFileFilter),
+                    ".json",
                     defaultName);
 
                 if (string.IsNullOrEmpty(path)) return;
@@ -515,7 +515,7 @@ namespace sidekick.Tools.Clipboard
             try
             {
                 string? path = _fileDialogService.ShowOpenFileDialog(
-                    LocalizationManager.Instance.GetString(LocalizationKeys.ToolsClipboardSaveProfileTitle));
+                    LocalizationManager.Instance.GetString(LocalizationKeys.ToolsClipboardFileFilter));
 
                 if (string.IsNullOrEmpty(path)) return;
 

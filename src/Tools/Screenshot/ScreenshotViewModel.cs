@@ -681,7 +681,7 @@ public class ScreenshotViewModel : ViewModelBase
         if (item == null) return;
         try
         {
-            var filePath = _fileDialogService.ShowSaveFileDialog("Save Screenshot", ".png", $"Screenshot_{DateTime.Now:yyyyMMdd_HHmmss}.png");
+            var filePath = _fileDialogService.ShowSaveFileDialog("PNG Image (*.png)|*.png", ".png", $"Screenshot_{DateTime.Now:yyyyMMdd_HHmmss}.png");
             if (!string.IsNullOrEmpty(filePath))
             {
                 var encoder = new PngBitmapEncoder();
