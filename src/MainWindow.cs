@@ -177,7 +177,7 @@ namespace sidekick
                 var currentVersion = typeof(MainWindow).Assembly.GetName().Version?.ToString() ?? "1.0.0";
                 if (config.LastPromptedVersion != currentVersion)
                 {
-                    bool isEn = Core.LocalizationManager.Instance.CurrentLanguage == "en";
+                    bool isEn = Core.LocalizationManager.Instance.CurrentLanguage.StartsWith("en", StringComparison.OrdinalIgnoreCase);
                     var dialogService = new sidekick.UI.Common.WpfDialogService();
                     bool result = dialogService.ShowConfirmDialog(
                         isEn ? "Would you like to create SideKick strings shortcut on your desktop so you are able to right click and start the program from desktop?" : "那么要在桌面上创建SideKick的快捷方式吗，这样你就可以右键程序然后右击从桌面启动这个程序了。",
