@@ -232,6 +232,7 @@ namespace sidekick
 
         private void OnTitleBarMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
+            DragMove();
         }
 
         private void OnMinimizeButtonClicked(object sender, RoutedEventArgs e)
