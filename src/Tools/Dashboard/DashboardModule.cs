@@ -43,6 +43,9 @@ namespace sidekick.Tools.Dashboard
         {
             _viewModel = new DashboardViewModel(_mainViewModel, _hotkeyService);
             _dashboardView = new DashboardView { DataContext = _viewModel };
+            // Routing skipped the slot hotkeys while no view model existed, so a current dashboard
+            // registers them now.
+            if (_mainViewModel.CurrentTool == this) _viewModel.RegisterQuickSlotHotkeys();
         }
 
         public UserControl GetView()
