@@ -24,8 +24,17 @@ namespace sidekick.Tools.Clipboard
             }
         }
 
-        private void MacroActionTextBox_PreviewKeyDown(object sender, RoutedEventArgs e)
+        private void MacroActionTextBox_PreviewKeyDown(object sender, KeyEventArgs e)
         {
+            // The pressed key becomes the step's virtual-key code instead of text. With Alt held,
+            // WPF reports Key.System and the real key in SystemKey.
+            if (sender is TextBox box && box.DataContext is MacroAction action)
+            {
+                var key = e.Key == Key.System ? e.SystemKey : e.Key;
+                action.VirtualKeyCode = KeyInterop.VirtualKeyFromKey(key);
+                box.Text = action.VirtualKeyCode.ToString();
+                e.Handled = true;
+            }
         }
 
         // Auto-save when quick slots are edited
