@@ -140,6 +140,10 @@ public class CrossSearchViewModel : ViewModelBase
         _copyImageCommand = new RelayCommand(_ => ExecuteCopyImage());
         _openPortalCommand = new RelayCommand(param => ExecuteOpenPortal(param as string));
 
+        // The view model is built on first display, so a selection made in another tab is shown
+        // at once.
+        _selectedImage = _historyService.SelectedItem?.OriginalImage;
+
         // Subscribe to history service changes
         _historyService.PropertyChanged += OnHistoryServicePropertyChanged;
     }
