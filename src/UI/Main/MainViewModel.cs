@@ -152,8 +152,9 @@ namespace sidekick.UI.Main
         /// </summary>
         private void UpdateHotkeyRouting()
         {
-            // Iterate over all tools and signal the selected one to register its hotkeys.
-            foreach (var tool in Tools)
+            // Iterate over all tools with the selected one last: Windows refuses a keystroke that
+            // another id still holds, so the others release theirs before it registers its own.
+            foreach (var tool in Tools.OrderBy(t => t == CurrentTool))
             {
                 if (tool is Tools.Clipboard.ClipboardModule cb)
                 {
