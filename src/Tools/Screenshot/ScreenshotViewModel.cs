@@ -360,7 +360,7 @@ public class ScreenshotViewModel : ViewModelBase
 
     private void ShowResultWindow(ScreenshotHistoryItem item)
     {
-        new ScreenshotResultWindow(item.CachedText, item.CachedTsv, item.CachedCleanText).Show();
+        new ScreenshotResultWindow(item.CachedText, item.CachedTsv, item.CachedCleanText) { Owner = AppApplication.Current.MainWindow }.Show();
     }
 
     private async Task ExtractTextAsync()
