@@ -28,7 +28,6 @@ namespace sidekick.Core
         public const string ToolsClipboardNewSlot = "tools.clipboard.slot.new";
         public const string ToolsClipboardSaveErrorText = "tools.clipboard.save.error.text";
         public const string ToolsClipboardSaveErrorTitle = "tools.clipboard.save.error.title";
-        public const string ToolsClipboardSaveProfileTitle = "tools.clipboard.save.profile.title";
         public const string ToolsClipboardSaveSuccessText = "tools.clipboard.save.success.text";
         public const string ToolsClipboardSaveSuccessTitle = "tools.clipboard.save.success.title";
     }
