@@ -355,7 +355,8 @@ namespace sidekick.Tools.Clipboard
                 // while keys are sent.
                 await Task.Run(() => _macroService.SimulateClipboardPaste());
 
-                await System.Windows.Application.Current.Dispatcher.InvokeAsync<Task>(async () =>
+                // The inner task is awaited too, so the paste flag clears only after the restore.
+                await await System.Windows.Application.Current.Dispatcher.InvokeAsync<Task>(async () =>
                 {
                     try
                     {
