@@ -595,8 +595,9 @@ public class ScreenshotViewModel : ViewModelBase
 
                     double hangulRatio = (double)hangulCount / recognizedResult.Text.Length;
 
-                    // Too few Hangul characters in the result point to a missing recognizer
-                    if (hangulCount < 5 || hangulRatio < 0.03)
+                    // Enough Hangul characters in the result point to Korean text that needs the
+                    // missing Korean recognizer
+                    if (hangulCount >= 5 && hangulRatio >= 0.03)
                     {
                         isBadReading = true;
                     }
