@@ -373,8 +373,9 @@ public class ScreenshotViewModel : ViewModelBase
 
         try
         {
-            // If an OCR result is already cached, just reopen it visually without re-running OCR
-            if (!string.IsNullOrEmpty(SelectedItem.CachedText) && SelectedItem.CachedText != "(No text found)")
+            // If an OCR result is already cached, just reopen it visually without re-running OCR.
+            // A stored failure is not a result, so OCR runs again.
+            if (!string.IsNullOrEmpty(SelectedItem.CachedText) && SelectedItem.CachedText != "(No text found)" && !SelectedItem.CachedText.StartsWith("OCR failed: "))
             {
                 TextEditorContent = SelectedItem.CachedText;
                 return;
@@ -394,8 +395,8 @@ public class ScreenshotViewModel : ViewModelBase
 
     private async Task ExtractTextAsync(ScreenshotHistoryItem item)
     {
-        // Any exception below leaves "OCR failed: ..." in CachedText. That text is non-empty, so
-        // later calls return early instead of retrying, and the editor is not refreshed here.
+        // Any exception below leaves "OCR failed: ..." in CachedText and shows it in the editor.
+        // An extract of the selected item clears it and retries.
         try
         {
             // Return if already processed
@@ -669,6 +670,10 @@ public class ScreenshotViewModel : ViewModelBase
         {
             // Store the error in the cached text instead of showing a dialog
             item.CachedText = "OCR failed: " + ex.Message;
+            if (SelectedItem == item)
+            {
+                TextEditorContent = item.CachedText;
+            }
         }
     }
 
