@@ -438,7 +438,7 @@ _allTiles.Add(new DashboardTileItem
             {
                 var path = slot.FilePath;
                 
-                if (!File.Exists(path) && !Directory.Exists(path) && !path.StartsWith("http", StringComparison.OrdinalIgnoreCase) && !path.Contains("."))
+                if (!File.Exists(path) && !Directory.Exists(path) && !path.StartsWith("http", StringComparison.OrdinalIgnoreCase) && path.Contains("."))
                 {
                     path = "https://" + path;
                 }
@@ -448,7 +448,7 @@ _allTiles.Add(new DashboardTileItem
                 path = path.Replace("\"", "%22");
                 // Explorer opens the file, folder or link with its default handler. Launch errors
                 // are swallowed.
-                System.Diagnostics.Process.Start("explorer.exe", $"\"{path}\"");
+                System.Diagnostics.Process.Start("explorer.exe", $"\"{path}\"")?.Dispose();
             }
             catch (Exception)
             {
