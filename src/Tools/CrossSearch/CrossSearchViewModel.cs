@@ -160,13 +160,13 @@ public class CrossSearchViewModel : ViewModelBase
     {
         try
         {
-            // Any failure from the service is swallowed, so the caller gets no signal whether an
-            // image was added.
+            // A failure from the service is shown as a toast and does not reach the caller.
             _historyService.LoadImageFromFile(filePath);
         }
         catch (Exception)
         {
-            // Silently fail.
+            ToastText = LocalizationManager.Instance.CurrentLanguage == LocalizationLanguage.Portuguese ? "Falha ao carregar a imagem" : "Image load failed";
+            ShowToast();
         }
     }
 
