@@ -4,17 +4,14 @@ using System.Diagnostics;
 using System.IO;
 using System.Windows;
 using System.Windows.Input;
+using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using sidekick.Core;
 using sidekick.UI.Common;
 using Windows.Media.Ocr;
 using Windows.Storage.Streams;
 
-using AppApplication = System.Windows.Application;
 using AppClipboard = System.Windows.Clipboard;
-using AppFormatConvertedBitmap = System.Windows.Media.Imaging.FormatConvertedBitmap;
-using AppPixelFormats = System.Windows.Media.PixelFormats;
-using AppScaleTransform = System.Windows.Media.ScaleTransform;
 
 namespace sidekick.Tools.Screenshot;
 
@@ -323,7 +320,7 @@ public class ScreenshotViewModel : ViewModelBase
 
     private async Task CaptureScreenAsync()
     {
-        var mainWindow = AppApplication.Current.MainWindow;
+        var mainWindow = Application.Current.MainWindow;
         if (mainWindow == null) return;
 
         try
@@ -360,7 +357,7 @@ public class ScreenshotViewModel : ViewModelBase
 
     private void ShowResultWindow(ScreenshotHistoryItem item)
     {
-        new ScreenshotResultWindow(item.CachedText, item.CachedTsv, item.CachedCleanText) { Owner = AppApplication.Current.MainWindow }.Show();
+        new ScreenshotResultWindow(item.CachedText, item.CachedTsv, item.CachedCleanText) { Owner = Application.Current.MainWindow }.Show();
     }
 
     private async Task ExtractTextAsync()
@@ -412,7 +409,7 @@ public class ScreenshotViewModel : ViewModelBase
             BitmapSource preprocessedBitmap;
             try
             {
-                var grayBitmap = new AppFormatConvertedBitmap(item.OriginalImage, AppPixelFormats.Gray8, null, 0);
+                var grayBitmap = new FormatConvertedBitmap(item.OriginalImage, PixelFormats.Gray8, null, 0);
                 int width = grayBitmap.PixelWidth;
                 int height = grayBitmap.PixelHeight;
                 // Gray8 is one byte per pixel, so a row is exactly width bytes.
@@ -485,7 +482,7 @@ public class ScreenshotViewModel : ViewModelBase
                 var paddedBitmap = BitmapSource.Create(
                     paddedWidth, paddedHeight,
                     grayBitmap.DpiX, grayBitmap.DpiY,
-                    AppPixelFormats.Gray8,
+                    PixelFormats.Gray8,
                     grayBitmap.Palette,
                     paddedPixels,
                     paddedStride);
@@ -493,7 +490,7 @@ public class ScreenshotViewModel : ViewModelBase
                 // Scale up very small crops (< 2400 width OR < 1800 height) so Windows OCR can accurately recognize text
                 if (paddedWidth < 2400 || paddedHeight < 1800)
                 {
-                    var scaleTransform = new AppScaleTransform(2.0, 2.0);
+                    var scaleTransform = new ScaleTransform(2.0, 2.0);
                     paddedBitmap = new TransformedBitmap(paddedBitmap, scaleTransform);
                 }
 
@@ -516,15 +513,15 @@ public class ScreenshotViewModel : ViewModelBase
             var imageBytes = stream.ToArray();
 
             // Create in-memory stream for Windows OCR API
-            using var mrrStream = new InMemoryRandomAccessStream();
-            using (var dataWriter = new DataWriter(mrrStream.GetOutputStreamAt(0)))
+            using var randomAccessStream = new InMemoryRandomAccessStream();
+            using (var dataWriter = new DataWriter(randomAccessStream.GetOutputStreamAt(0)))
             {
                 dataWriter.WriteBytes(imageBytes);
                 await dataWriter.StoreAsync();
             }
 
             // Load SoftwareBitmap for OCR
-            var decoder = await Windows.Graphics.Imaging.BitmapDecoder.CreateAsync(mrrStream);
+            var decoder = await Windows.Graphics.Imaging.BitmapDecoder.CreateAsync(randomAccessStream);
             using var softwareBitmap = await decoder.GetSoftwareBitmapAsync();
 
             // Try to resolve preferred languages: en-US and ko-KR
@@ -656,8 +653,7 @@ public class ScreenshotViewModel : ViewModelBase
                 return;
             }
 
-            var finalConfirmText = recognizedResult.Text;
-            item.CachedText = finalConfirmText;
+            item.CachedText = recognizedResult.Text;
             item.CachedTsv = ReconstructTableString(recognizedResult);
             item.CachedCleanText = CleanTableString(recognizedResult.Text);
             
