@@ -71,8 +71,7 @@ namespace sidekick.Tools.Screenshot
                 if (newHeight <= 0) newHeight = 1;
 
                 var scale = new ScaleTransform((double)newWidth / source.PixelWidth, (double)newHeight / source.PixelHeight);
-                var transformed = new TransformedBitmap(source, scale);
-                return transformed;
+                return new TransformedBitmap(source, scale);
             }
             catch
             {

@@ -20,10 +20,10 @@ namespace sidekick.Tools.Screenshot
         /// </summary>
         private void OnDragOver(object sender, DragEventArgs e)
         {
-             if (e.Data.GetDataPresent(DataFormats.FileDrop))
+            if (e.Data.GetDataPresent(DataFormats.FileDrop))
             {
                 var files = (string[])e.Data.GetData(DataFormats.FileDrop);
-                bool isImage = files != null && System.Linq.Enumerable.Any(files, f =>
+                bool isImage = files != null && files.Any(f =>
                 {
                     // Lowercased so ".PNG" and ".png" are treated the same.
                     var ext = System.IO.Path.GetExtension(f).ToLower();
@@ -41,7 +41,7 @@ namespace sidekick.Tools.Screenshot
 
         private void OnDrop(object sender, DragEventArgs e)
         {
-             if (e.Data.GetDataPresent(DataFormats.FileDrop))
+            if (e.Data.GetDataPresent(DataFormats.FileDrop))
             {
                 var files = (string[])e.Data.GetData(DataFormats.FileDrop);
                 if (files != null && files.Length > 0)
@@ -50,7 +50,7 @@ namespace sidekick.Tools.Screenshot
                     {
                         // Only the first image file in the drop is loaded; the rest are ignored,
                         // and drops with no image do nothing.
-                        var file = System.Linq.Enumerable.FirstOrDefault(files, f =>
+                        var file = files.FirstOrDefault(f =>
                         {
                             var ext = System.IO.Path.GetExtension(f).ToLower();
                             return ext == ".png" || ext == ".jpg" || ext == ".jpeg" || ext == ".bmp" || ext == ".gif" || ext == ".tiff" || ext == ".webp";
