@@ -75,7 +75,7 @@ namespace sidekick.Tools.Clipboard
 
                     // OriginalSource is usually an element inside the item template. Walking up
                     // finds its container, and presses outside any item start no drag.
-                    var listViewItem = FindAnchestor<ListViewItem>(source);
+                    var listViewItem = FindAncestor<ListViewItem>(source);
                     if (listViewItem == null)
                         return;
 
@@ -134,7 +134,7 @@ namespace sidekick.Tools.Clipboard
         /// The check starts with the element itself, and returns null after passing the visual
         /// root.
         /// </summary>
-        private static T? FindAnchestor<T>(DependencyObject current) where T : DependencyObject
+        private static T? FindAncestor<T>(DependencyObject current) where T : DependencyObject
         {
             do
             {

@@ -120,7 +120,7 @@ namespace sidekick.Tools.Clipboard
             // At most nine slots are kept, one for each digit hotkey.
             foreach (var slot in config.QuickSlots.Take(9))
             {
-                SetupSlotAfterContentChange(slot);
+                SubscribeToSlotChanges(slot);
                 QuickSlots.Add(slot);
             }
             // The CollectionChanged handler is attached only later, so indices for the loaded
@@ -171,7 +171,7 @@ namespace sidekick.Tools.Clipboard
 
         /// <summary>
         /// Only removed items are unsubscribed here. New items are subscribed by
-        /// SetupSlotAfterContentChange before they are added.
+        /// SubscribeToSlotChanges before they are added.
         /// </summary>
         private void OnSlotsCollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
         {
@@ -560,7 +560,7 @@ namespace sidekick.Tools.Clipboard
                     // The handler is attached after the initializer has set Content, so building a
                     // slot does not trigger a SaveSlots call for each one. The single SaveSlots
                     // below persists the whole set.
-                    SetupSlotAfterContentChange(slot);
+                    SubscribeToSlotChanges(slot);
                     QuickSlots.Add(slot);
                 }
                 UpdateSlotIndices();
@@ -623,7 +623,7 @@ namespace sidekick.Tools.Clipboard
             if (QuickSlots.Count < 9)
             {
                 var newSlot = new QuickSlotItem { Content = LocalizationManager.Instance.GetString(LocalizationKeys.ToolsClipboardNewSlot) };
-                SetupSlotAfterContentChange(newSlot);
+                SubscribeToSlotChanges(newSlot);
                 QuickSlots.Add(newSlot);
                 
                 // Save immediately
@@ -803,7 +803,7 @@ namespace sidekick.Tools.Clipboard
             }
         }
 
-        private void SetupSlotAfterContentChange(QuickSlotItem slot)
+        private void SubscribeToSlotChanges(QuickSlotItem slot)
         {
             slot.PropertyChanged += OnSlotItemPropertyChanged;
         }
