@@ -50,7 +50,7 @@ namespace sidekick.Tools.Dashboard
                 if (SetProperty(ref _selectedLanguageItem, value) && value != null)
                 {
                     LocalizationManager.Instance.CurrentLanguage = value.Code;
-                    SaveVisibilityToConfig();
+                    SaveSettingsToConfig();
                     RefreshTranslations();
                 }
             }
@@ -60,9 +60,7 @@ namespace sidekick.Tools.Dashboard
         /// Starts empty. InitializeTargets fills it, so it must run before
         /// InitializeVisibilityItems and LoadTiles in the constructor.
         /// </summary>
-        private readonly List<DashboardTileItem> _allTiles = new()
-        {
-        };
+        private readonly List<DashboardTileItem> _allTiles = new();
 
         /// <summary>
         /// LoadLauncherSlots writes the field directly, so loading the saved value neither saves
@@ -76,7 +74,7 @@ namespace sidekick.Tools.Dashboard
             {
                 if (SetProperty(ref _isQuickSlotHotkeyActive, value))
                 {
-                    SaveVisibilityToConfig();
+                    SaveSettingsToConfig();
                     if (value)
                     {
                         RegisterQuickSlotHotkeys();
@@ -142,7 +140,7 @@ namespace sidekick.Tools.Dashboard
                 TargetModule = historyTool
             });
 
-_allTiles.Add(new DashboardTileItem
+            _allTiles.Add(new DashboardTileItem
             {
                 TitleKey = "Dashboard_ToolColorPicker",
                 Icon = Constants.ColorPickerIcon,
@@ -212,7 +210,7 @@ _allTiles.Add(new DashboardTileItem
             }
         }
 
-        private void SaveVisibilityToConfig()
+        private void SaveSettingsToConfig()
         {
             // Reloads the stored config so fields not set here are kept. Language, hidden tools,
             // the hotkey flag and the slots are overwritten from current state.
@@ -414,7 +412,7 @@ _allTiles.Add(new DashboardTileItem
                 FilePath = finalPath,
                 DisplayName = suggestedName
             };
-            SaveVisibilityToConfig();
+            SaveSettingsToConfig();
             // All slot hotkeys are re-registered so the newly filled slot gets its Alt+number.
             if (IsQuickSlotHotkeyActive) RegisterQuickSlotHotkeys();
         }
@@ -425,7 +423,7 @@ _allTiles.Add(new DashboardTileItem
             LauncherSlots[index] = new LauncherSlotItem { SlotIndex = index, FilePath = string.Empty, DisplayName = string.Empty };
             // Clears, deletes the copied files, saves, then releases only this slot's hotkey id.
             CleanupSlotFiles(index);
-            SaveVisibilityToConfig();
+            SaveSettingsToConfig();
             _hotkeyService.UnregisterHotkey(QuickSlotHotkeyBaseId + index);
         }
 
@@ -517,7 +515,7 @@ _allTiles.Add(new DashboardTileItem
 
         private void OnVisibilityChanged(object? sender, EventArgs e)
         {
-            SaveVisibilityToConfig();
+            SaveSettingsToConfig();
             // Saves first, because LoadTiles reads the hidden list back from the stored config.
             LoadTiles();
         }
