@@ -105,12 +105,12 @@ namespace sidekick
 
             try
             {
-                string docFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "sideKick");
-                if (!Directory.Exists(docFolder))
+                string appDataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "sideKick");
+                if (!Directory.Exists(appDataFolder))
                 {
-                    Directory.CreateDirectory(docFolder);
+                    Directory.CreateDirectory(appDataFolder);
                 }
-                string filePath = Path.Combine(docFolder, "error.txt");
+                string filePath = Path.Combine(appDataFolder, "error.txt");
                 string logMessage = $"[{DateTime.Now}] [Source: {source}]\n{ex.ToString()}\nInner Exception: {ex.InnerException?.ToString()}";
                 // WriteAllText overwrites, so only the most recent error is kept.
                 File.WriteAllText(filePath, logMessage);

@@ -62,11 +62,11 @@ namespace sidekick
                     }
                 }
 
-                var windowService = new sidekick.UI.Common.WpfDialogService();
+                var dialogService = new sidekick.UI.Common.WpfDialogService();
 
                 var dashboardModule = new DashboardModule(mainViewModel, _hotkeyService);
-                var clipboardModule = new ClipboardModule(_clipboardMonitor, _hotkeyService, settingsRepo, windowService, windowService);
-                var screenshotModule = new ScreenshotModule(_clipboardMonitor, _hotkeyService, windowService, windowService, historyService);
+                var clipboardModule = new ClipboardModule(_clipboardMonitor, _hotkeyService, settingsRepo, dialogService, dialogService);
+                var screenshotModule = new ScreenshotModule(_clipboardMonitor, _hotkeyService, dialogService, dialogService, historyService);
                 var crossSearchModule = new CrossSearchModule(_clipboardMonitor, _hotkeyService, historyService);
                 var toolboxModule = new ToolboxModule();
 
