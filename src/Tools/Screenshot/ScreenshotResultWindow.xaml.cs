@@ -18,7 +18,7 @@ namespace sidekick.Tools.Screenshot
             _tsvText = tsvText;
             _cleanText = cleanText;
             
-            // Standardmäßig normalen Text anzeigen
+            // The plain text is shown by default.
             ResultTextBox.Text = _text;
         }
 

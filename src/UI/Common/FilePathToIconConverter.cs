@@ -11,8 +11,8 @@ using System.Windows.Media.Imaging;
 namespace sidekick.UI.Common
 {
     /// <summary>
-    /// Robust IValueConverter for resolving a file path to a BitmapSource icon.
-    /// OPTIMIZED: Caches extracted icons based on path and file last write time.
+    /// Resolves a file path to its shell icon as a BitmapSource. Extracted icons are cached by
+    /// path and the file's last write time.
     /// </summary>
     public class FilePathToIconConverter : IValueConverter
     {
