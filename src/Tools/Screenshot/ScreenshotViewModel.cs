@@ -161,7 +161,7 @@ public class ScreenshotViewModel : ViewModelBase
 
         if (words.Count == 0) return string.Empty;
 
-        // 1. Group words into rows based on vertical center alignment
+        // Group words into rows based on vertical center alignment
         // Sort by top edge ascending so rows are built from top to bottom
         var sortedWords = words.OrderBy(w => w.Y).ToList();
 
@@ -405,7 +405,7 @@ public class ScreenshotViewModel : ViewModelBase
                 return;
             }
 
-            // Apply preprocessing: convert to grayscale, normalize contrast (invert if dark), and add border padding for superior OCR
+            // Apply preprocessing: convert to grayscale, normalize contrast (invert if dark), and add border padding for OCR
             BitmapSource preprocessedBitmap;
             try
             {
